@@ -1,0 +1,9 @@
+namespace Common.Licensing.Enums
+{
+    public enum ApplicationIDEnum
+    {
+        None,
+        Aurora2018,
+        Luminar2018,
+    }
+}

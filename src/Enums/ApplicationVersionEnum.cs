@@ -1,0 +1,9 @@
+namespace Common.Licensing.Enums
+{
+    public enum ApplicationVersionEnum
+    {
+        Normal,
+        Express,
+        Pro
+    }
+}
