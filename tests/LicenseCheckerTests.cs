@@ -18,6 +18,7 @@ namespace Common.Licensing.Tests
     {
         public const string Serial = "AAAA-BBBB-CCCC-DDDD-EEEE";
         public const string Email = "me@example.com";
+        public const string OtherMachinesHash = "0123456789abcdef0123456789abcdef";
 
         public LicenseCheckerTests() => Application.ResourceAssembly = typeof(LicenseCheckerTests).Assembly;
 
@@ -28,8 +29,8 @@ namespace Common.Licensing.Tests
             return settings;
         }
 
-        private static void Store(string hash) =>
-            new UserSettings { Email = Email, ActivationCode = Serial, Hash = hash }.Save();
+        public static UserSettings OtherMachinesActivation() =>
+            new UserSettings { Email = Email, ActivationCode = Serial, Hash = OtherMachinesHash };
 
         [Fact]
         public void CheckWithNothingStoredPassesAndReportsTheRefusedReCheck()
@@ -44,7 +45,7 @@ namespace Common.Licensing.Tests
         [Fact]
         public void CheckWithAnotherMachinesHashFailsAndResetsTheStoredSettings()
         {
-            Store("0123456789abcdef0123456789abcdef");
+            OtherMachinesActivation().Save();
 
             Assert.False(LicenseChecker.Instance.Check(null));
             Assert.Equal(string.Empty, Stored().Email);
@@ -53,7 +54,7 @@ namespace Common.Licensing.Tests
         [Fact]
         public async Task RefusedActivationLeavesTrialAndEmptySettings()
         {
-            Store("0123456789abcdef0123456789abcdef");
+            OtherMachinesActivation().Save();
 
             Assert.Equal(SerialValidationResultEnum.InvalidSerialNumberError, await LicenseChecker.Instance.CheckAsync(Serial, Email));
             Assert.True(LicenseChecker.Instance.IsTrial);

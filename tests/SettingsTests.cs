@@ -11,20 +11,17 @@ namespace Common.Licensing.Tests
 
         public SettingsTests() => Application.ResourceAssembly = typeof(SettingsTests).Assembly;
 
-        private static UserSettings Sample() =>
-            new UserSettings { Email = LicenseCheckerTests.Email, ActivationCode = LicenseCheckerTests.Serial, Hash = "hash" };
-
         private static void AssertSample(UserSettings settings)
         {
             Assert.Equal(LicenseCheckerTests.Email, settings.Email);
             Assert.Equal(LicenseCheckerTests.Serial, settings.ActivationCode);
-            Assert.Equal("hash", settings.Hash);
+            Assert.Equal(LicenseCheckerTests.OtherMachinesHash, settings.Hash);
         }
 
         [Fact]
         public void UserSettingsSaveLoadAndReset()
         {
-            Sample().Save();
+            LicenseCheckerTests.OtherMachinesActivation().Save();
             var loaded = new UserSettings();
 
             Assert.True(loaded.Load());
@@ -38,7 +35,7 @@ namespace Common.Licensing.Tests
         {
             var loaded = new UserSettings();
 
-            Assert.True(SettingsHelper.SaveUserSettings(Sample(), data => CryptHelper.Encrypt(data, Key)));
+            Assert.True(SettingsHelper.SaveUserSettings(LicenseCheckerTests.OtherMachinesActivation(), data => CryptHelper.Encrypt(data, Key)));
             Assert.True(SettingsHelper.LoadUserSettings(loaded, data => CryptHelper.Decrypt(data, Key)));
             AssertSample(loaded);
         }
