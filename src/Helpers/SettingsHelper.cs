@@ -34,9 +34,9 @@ namespace Common.Licensing.Helpers
             try
             {
                 var encodedData = File.ReadAllText(_userDataFilePath);
-                var serialKey = decrypt!=null?decrypt.Invoke(encodedData):encodedData;
+                var xmlData = decrypt!=null?decrypt.Invoke(encodedData):encodedData;
                 var serializable = new UserSettings();
-                Common.Infrastructure.Common.EncodingHelper.FromXmlString(ref serializable, serialKey);
+                Common.Infrastructure.Common.EncodingHelper.FromXmlString(ref serializable, xmlData);
                 serializable.CopyTo(userData);
                 status = true;
             }
@@ -53,8 +53,8 @@ namespace Common.Licensing.Helpers
             try
             {
                 var encodedData = Common.Infrastructure.Common.EncodingHelper.ToXmlString(userData);
-                var serialKey = encrypt != null?encrypt.Invoke(encodedData):encodedData;
-                File.WriteAllText(_userDataFilePath, serialKey);
+                var fileData = encrypt != null?encrypt.Invoke(encodedData):encodedData;
+                File.WriteAllText(_userDataFilePath, fileData);
                 status = true;
             }
             catch (Exception)
